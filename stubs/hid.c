@@ -68,13 +68,19 @@ static struct device *ReadDevices(int *count)
     return devices;
 }
 
+/* the link that points at an open handle, or the list's end */
+static struct device **Link(void *handle)
+{
+    struct device **p;
+
+    for (p = &opened; *p && *p != handle; p = &(*p)->next)
+        ;
+    return p;
+}
+
 static struct device *Opened(void *handle)
 {
-    struct device *d;
-
-    for (d = opened; d && d != handle; d = d->next)
-        ;
-    return d;
+    return *Link(handle);
 }
 
 /* UTF-8 to UTF-16LE, NUL-terminated within length bytes */
@@ -166,10 +172,8 @@ void *CreateFile(const char *name, uint32_t access, uint32_t share, void *securi
 
 int CloseHandle(void *handle)
 {
-    struct device **p;
+    struct device **p = Link(handle);
 
-    for (p = &opened; *p && *p != handle; p = &(*p)->next)
-        ;
     if (!*p)
         return 0;
     *p = ((struct device *)handle)->next;
