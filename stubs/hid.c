@@ -57,7 +57,7 @@ static struct device *ReadDevices(int *count)
     while (file && fgets(line, sizeof line, file))
     {
         memset(&d, 0, sizeof d);
-        if (sscanf(line, "%511[^\t]\t%x\t%x\t%x\t%u\t%255[^\t]\t%255[^\t\r\n]", d.path, &d.vid, &d.pid,
+        if (sscanf(line, "%511[^\t]\t%x\t%x\t%x\t%u\t%255[^\t\r\n]\t%255[^\t\r\n]", d.path, &d.vid, &d.pid,
                 &d.version, &d.feature, d.product, d.manufacturer) < 5)
             continue;
         devices = realloc(devices, (*count + 1) * sizeof d);
