@@ -311,7 +311,7 @@ namespace SELNOZO
                 {
                     NativeMethods.HidD_GetPreparsedData(OpenHIDHandle, ref PreparsedData2);
                     NativeMethods.HidP_GetCaps(PreparsedData2, ref OpenCapabilities);
-                    NativeMethods.HidD_FreePreparsedData(ref PreparsedData2);
+                    NativeMethods.HidD_FreePreparsedData(PreparsedData2);
                 }
             }
             catch (AccessViolationException)

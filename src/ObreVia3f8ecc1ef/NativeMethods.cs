@@ -88,7 +88,7 @@ namespace SELNOZO
         internal static extern int HidP_GetCaps(IntPtr PreparsedData, ref HidCaps Capabilities);
 
         [DllImport("hid.dll")]
-        internal static extern bool HidD_FreePreparsedData(ref IntPtr PreparsedData);
+        internal static extern bool HidD_FreePreparsedData(IntPtr PreparsedData);
 
         [DllImport("hid.dll")]
         internal static extern bool HidD_GetProductString(IntPtr HidDeviceObject, byte[] Buffer, int BufferLength);
