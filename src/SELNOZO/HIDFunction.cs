@@ -41,17 +41,10 @@ namespace SELNOZO
             //取得所有插在USB Hub的HID Device
             String DevicePath = "";
             bool Success;
-            IntPtr DeviceInfoSet_R = IntPtr.Zero;
             int DeviceIndex = 0;
             IntPtr DeviceInfoSet = IntPtr.Zero;
             NativeMethods.DeviceInterfaceData DeviceInterfaceData_RW = new NativeMethods.DeviceInterfaceData();
-            DevicePath = "";
-            DeviceInfoSet = IntPtr.Zero;
-            Success = false;
             OpenHIDHandle = IntPtr.Zero;
-            DeviceIndex = 0;
-            DeviceInfoSet = IntPtr.Zero;
-            DeviceInterfaceData_RW = new NativeMethods.DeviceInterfaceData();
 
 
             //get Handle
