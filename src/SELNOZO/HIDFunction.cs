@@ -204,7 +204,7 @@ namespace SELNOZO
             //新機反向模式
             for (int i = 0; i < DeviceSN.Count; i++)
             {
-                if (Convert.ToInt32(DeviceSN[i].ToString()) == 0x2902 || Convert.ToInt32(DeviceSN[i].ToString()) == 0x2700)
+                if (Convert.ToInt32(DeviceSN[i]) == 0x2902 || Convert.ToInt32(DeviceSN[i]) == 0x2700)
                 {
                     DeviceVID[i] = 0xB05;
                     DevicePID[i] = 0x181a;
@@ -265,7 +265,7 @@ namespace SELNOZO
                 {
                     case 1:
                         Attributes = new NativeMethods.HIDD_ATTRIBUTES();
-                        Attributes.Size = (UInt16)Marshal.SizeOf(Attributes);
+                        Attributes.Size = Marshal.SizeOf(Attributes);
                         NativeMethods.HidD_GetAttributes(OpenHIDHandle, out Attributes);
                         GetDeviceCapabilities(OpenHIDHandle);
                         DeviceName.Add(Functions.GetPName());
@@ -275,7 +275,7 @@ namespace SELNOZO
 
                     case 2:
                         Attributes = new NativeMethods.HIDD_ATTRIBUTES();
-                        Attributes.Size = (UInt16)Marshal.SizeOf(Attributes);
+                        Attributes.Size = Marshal.SizeOf(Attributes);
                         NativeMethods.HidD_GetAttributes(OpenHIDHandle, out Attributes);
                         GetDeviceCapabilities(OpenHIDHandle);
                         Functions.CloseHandle(OpenHIDHandle);
